@@ -67,7 +67,7 @@ namespace Adobe.Sign.Utils
         /// <param name="requestPage">Page of the current request, may be null.</param>
         /// <returns>AdobeSignApiConfig</returns> 
         
-        public static AdobeSignApiConfig BuildAdobeSignConfig(SPWeb spWeb, string userEmail, Page requestPage)
+        public static AdobeSignApiConfig BuildAdobeSignConfig(SPWeb spWeb, string userEmail, Page requestPage = null)
         {
             // Get eSign Settings
             AccountSettingManager accountSettingManager = new AccountSettingManager(spWeb);

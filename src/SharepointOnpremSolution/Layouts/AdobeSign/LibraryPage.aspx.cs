@@ -26,6 +26,7 @@ using Adobe.Sign.Api.Utils;
 using Adobe.Sign.Filters;
 using Adobe.Sign.Api.Model.LibraryDocuments;
 using static Adobe.Sign.Utils.SPLongOperationUtils;
+using Utils = Adobe.Sign.Utils;
 
 namespace SharepointOnpremSolution.Layouts.AdobeSign {
     public class LibraryPage : ListItemActionFilter

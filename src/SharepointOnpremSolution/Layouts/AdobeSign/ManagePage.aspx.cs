@@ -22,6 +22,7 @@ using Microsoft.SharePoint;
 using Adobe.Sign.Filters;
 using static Adobe.Sign.Utils.SPLongOperationUtils;
 using Adobe.Sign.Api.Model;
+using Utils = Adobe.Sign.Utils;
 
 namespace SharepointOnpremSolution.Layouts.AdobeSign
 {

@@ -19,6 +19,8 @@ using Microsoft.SharePoint;
 using Adobe.SharePoint.List.Manager;
 using Microsoft.SharePoint.Administration;
 using Adobe.SharePoint.List.Model;
+using Utils = Adobe.Sign.Utils;
+using AdobeSignUserRole = Adobe.Sign.Utils.Role;
 
 namespace SharepointOnpremSolution.Layouts.AdobeSign
 {

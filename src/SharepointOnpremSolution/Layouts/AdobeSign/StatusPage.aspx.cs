@@ -14,6 +14,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
+using Utils = Adobe.Sign.Utils;
 
 namespace SharepointOnpremSolution.Layouts.AdobeSign
 {

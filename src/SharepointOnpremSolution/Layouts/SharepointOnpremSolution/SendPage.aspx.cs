@@ -28,6 +28,7 @@ using Adobe.Sign.Logging;
 using Adobe.Sign.Filters;
 using static Adobe.Sign.Utils.SPLongOperationUtils;
 using Adobe.Sign.Api.Model;
+using Utils = Adobe.Sign.Utils;
 
 namespace SharepointOnpremSolution.Layouts.SharepointOnpremSolution {
     /// <summary>

@@ -16,6 +16,7 @@ using System.Security.Permissions;
 using System.Text;
 using RestSharp;
 using Adobe.Sign.Api.Configuration;
+using Adobe.Sign.Model;
 
 namespace Adobe.Sign.Api.Utils
 {

@@ -65,10 +65,11 @@ namespace SharepointOnpremSolution.src.Adobe.Sign.Utils
                 CsvReader csv = new CsvReader(new System.IO.StreamReader(memStream));
                 // Only the header row and the first data record are read; any further rows are
                 // ignored.
-                csv.ReadHeader();
-                fields = csv.FieldHeaders;
                 csv.Read();
-                values = csv.CurrentRecord;
+                csv.ReadHeader();
+                fields = csv.Context.HeaderRecord;
+                csv.Read();
+                values = csv.Context.Record;
                 if (fields == null || values == null || fields.Length != values.Length)
                 {
                     string message = string.Format("Mismatch in number of agreement fields and their values of DataMapping");

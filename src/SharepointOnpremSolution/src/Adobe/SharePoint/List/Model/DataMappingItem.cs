@@ -2,7 +2,6 @@
  * Two list-item models with the same three string properties, one for the data mapping list and
  * one for the merge mapping list. The managers look up each item by its ListId.
  */
-using SharepointCommon.Attribute;
 using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Adobe.SharePoint.List.Model;
