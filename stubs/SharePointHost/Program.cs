@@ -11,23 +11,21 @@ namespace SharePointHost
     {
         public static int Main(string[] args)
         {
-            using (Host host = new Host())
+            Host host = new Host();
+            foreach (string file in args)
             {
-                foreach (string file in args)
+                foreach (string line in File.ReadAllLines(file))
                 {
-                    foreach (string line in File.ReadAllLines(file))
-                    {
-                        Console.WriteLine("> " + line);
-                        Console.Write(host.Execute(line, Path.GetDirectoryName(Path.GetFullPath(file))));
-                    }
+                    Console.WriteLine("> " + line);
+                    Console.Write(host.Execute(line, Path.GetDirectoryName(Path.GetFullPath(file))));
                 }
+            }
+            Console.Write("> ");
+            string command;
+            while ((command = Console.ReadLine()) != null && command.Trim() != "exit")
+            {
+                Console.Write(host.Execute(command));
                 Console.Write("> ");
-                string command;
-                while ((command = Console.ReadLine()) != null && command.Trim() != "exit")
-                {
-                    Console.Write(host.Execute(command));
-                    Console.Write("> ");
-                }
             }
             return 0;
         }
