@@ -97,20 +97,25 @@ namespace SharepointOnpremSolution.Tests
             Post(Sign.BaseUrl + "public/sign/" + agreementId, new[] { "email", email }.Concat(fields).ToArray());
         }
 
-        public string Post(string url, params string[] form)
+        public static string Post(string url, params string[] form)
         {
             NameValueCollection values = new NameValueCollection();
             for (int i = 0; i < form.Length; i += 2) values.Add(form[i], form[i + 1]);
             using (WebClient client = new WebClient()) return Encoding.UTF8.GetString(client.UploadValues(url, values));
         }
 
-        public string Api(string path, string user = "alice@example.org", string key = "test-key")
+        /// <summary>The body of a GET on the service's API as that user, an error's body too.</summary>
+        public static string Api(SignServer server, string path, string user = "alice@example.org")
         {
             using (WebClient client = new WebClient())
             {
-                client.Headers["Access-Token"] = key;
+                client.Headers["Access-Token"] = "test-key";
                 client.Headers["x-api-user"] = "email:" + user;
-                return client.DownloadString(Sign.BaseUrl + "api/rest/v5/" + path);
+                try { return client.DownloadString(server.BaseUrl + "api/rest/v5/" + path); }
+                catch (WebException error)
+                {
+                    using (StreamReader reader = new StreamReader(error.Response.GetResponseStream())) return reader.ReadToEnd();
+                }
             }
         }
 
