@@ -15,14 +15,23 @@ namespace SharePointHost
 {
     public sealed class Host
     {
-        private readonly string siteFolder;
         private readonly Interpreter interpreter;
+
+        private static readonly string baseFolder = AppDomain.CurrentDomain.BaseDirectory;
+        // The folder stays between runs, so that ASP.NET reuses the pages it compiled.
+        private static readonly string siteFolder = Path.Combine(baseFolder, "deployed");
+        private static bool deployed;
 
         public Host()
         {
-            string baseFolder = AppDomain.CurrentDomain.BaseDirectory;
-            // The folder stays between runs, so that ASP.NET reuses the pages it compiled.
-            siteFolder = Path.Combine(baseFolder, "deployed");
+            // Deployed once a process: ASP.NET restarts an application whose files change.
+            if (!deployed) Deploy();
+            deployed = true;
+            interpreter = (Interpreter)ApplicationHost.CreateApplicationHost(typeof(Interpreter), "/", siteFolder);
+        }
+
+        private static void Deploy()
+        {
             Copy(Path.Combine(baseFolder, "site"), siteFolder);
             Copy(Path.Combine(baseFolder, "Layouts"), Path.Combine(siteFolder, "_layouts", "15"));
             Copy(Path.Combine(baseFolder, "Features"), Path.Combine(siteFolder, "Features"));
@@ -34,7 +43,6 @@ namespace SharePointHost
             Directory.CreateDirectory(bin);
             foreach (string pattern in new[] { "*.dll", "*.exe" })
                 foreach (string file in Directory.GetFiles(baseFolder, pattern)) CopyFile(file, Path.Combine(bin, Path.GetFileName(file)));
-            interpreter = (Interpreter)ApplicationHost.CreateApplicationHost(typeof(Interpreter), "/", siteFolder);
         }
 
         /// <summary>Runs one command line; relative file names are read from directory.</summary>

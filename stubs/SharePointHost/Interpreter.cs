@@ -269,7 +269,8 @@ namespace SharePointHost
                 }
                 StringWriter body = new StringWriter();
                 HostWorkerRequest request = new HostWorkerRequest(page, query, body);
-                HttpRuntime.ProcessRequest(request);
+                // A thread of its own: the ends of responses abort the thread that serves them.
+                new Thread(() => HttpRuntime.ProcessRequest(request)).Start();
                 request.Done.WaitOne();
                 output.WriteLine(request.Status);
                 if (request.Location != null) output.WriteLine("Location: " + request.Location);

@@ -31,7 +31,7 @@ namespace SharepointOnpremSolution.Tests
 
         public TestSite(string integrationKey = "test-key")
         {
-            Sign = new SignServer(0, "test-key", new[] { "admin@example.org", "alice@example.org", "carol@example.org" });
+            Sign = new SignServer(0, "test-key", new[] { "admin@example.org", "alice@example.org", "carol@example.org", "bob@example.org" });
             Sign.Start();
             foreach (string line in File.ReadAllLines(Path.Combine(ExampleFolder, "site.txt")))
                 Run(line.Replace("example-key", integrationKey).Replace("http://127.0.0.1:8443/", Sign.BaseUrl));
