@@ -53,9 +53,10 @@ namespace SharepointOnpremSolution.Tests
 
         public Page Get(string url, string login)
         {
-            string[] parts = Run("get " + url + " as " + login).Split(new[] { '\n' }, 2);
-            Match location = Regex.Match(parts[1], "^Location: (\\S+)");
-            return new Page { Status = int.Parse(parts[0].Trim()), Location = location.Success ? location.Groups[1].Value : null, Body = parts[1] };
+            string output = Run("get " + url + " as " + login);
+            int blank = output.IndexOf("\n\n");
+            Match location = Regex.Match(output.Substring(0, blank), "\nLocation: (\\S+)");
+            return new Page { Status = int.Parse(output.Substring(0, 3)), Location = location.Success ? location.Groups[1].Value : null, Body = output.Substring(blank + 2) };
         }
 
         public Page Layouts(string page, string query, string login)
