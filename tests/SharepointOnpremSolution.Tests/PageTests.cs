@@ -54,7 +54,7 @@ namespace SharepointOnpremSolution.Tests
             using (TestSite site = new TestSite())
             {
                 site.Run("user contoso\\dan - member Dan Brown");
-                site.Run("group \"Adobe Sign User\" contoso\\dan");
+                site.Run("group \"" + Constants.USER_GROUP + "\" contoso\\dan");
                 site.Run("upload contract.txt \"Shared Documents/" + new string('f', 100) + "\"");
                 Assert.Contains(Text("FOLDER_URL_LENGTH_LIMIT_EXCEEDED"), site.Send(LibraryQuery(site, "3")).Body);
                 Assert.Contains(Text("INVALID_LIST_OR_ITEM_ID"), site.Send("itemIds=1&type=DOCUMENT_LIBRARY").Body);
@@ -141,7 +141,7 @@ namespace SharepointOnpremSolution.Tests
             using (TestSite site = new TestSite())
             {
                 site.Run("user contoso\\dan - member Dan Brown");
-                site.Run("group \"Adobe Sign User\" contoso\\dan");
+                site.Run("group \"" + Constants.USER_GROUP + "\" contoso\\dan");
                 string page = site.Get("/sites/contracts/SitePages/ManageAgreements.aspx", TestSite.Alice).Body;
                 Assert.Contains("<h2 id=\"webPartTitle\">" + Text("MANAGE_WEB_PART_TITLE") + "</h2>", page);
                 Assert.Contains("<p id=\"webPartDescription\">" + Text("MANAGE_WEB_PART_DESC") + "</p>", page);

@@ -134,7 +134,7 @@ namespace SharepointOnpremSolution.Tests
             SPWeb web = LocalFarm.NewSite();
             web.Lists["AdobeSignAccountSetting"].GetItemById(1).Delete();
             AccountSettingItem created = new AccountSettingManager(web).GetAccountSetting();
-            Assert.Equal("https://api.echosign.com", created.BaseApiAccessPoint);
+            Assert.Equal(Adobe.Sign.Api.Configuration.ApiConfiguration.DEFAULT_ADOBE_SIGN_API_URL, created.BaseApiAccessPoint);
             Assert.False(created.UserCustomProfileInfo || created.DownloadAuditTrail);
             LocalFarm.Run("item AdobeSignAccountSetting " + created.Id + " IntegrationKey=a<b&c");
             Assert.Equal("a&lt;b&amp;c", new AccountSettingManager(web).GetAccountSetting().IntegrationKey);

@@ -24,7 +24,7 @@ namespace Adobe.Sign.Filters
             UserRole = AppUtils.GetCurrentUserRole();
             if (UserRole == Role.NONE)
             {
-                AdobeSignDiagnosticsService.LogMessage(string.Format("User {0} dont have enough permission to use Adobe Sign", SPContext.Current.Web.CurrentUser.LoginName));
+                AdobeSignDiagnosticsService.LogMessage(string.Format("User {0} dont have enough permission to use {1}", SPContext.Current.Web.CurrentUser.LoginName, Constants.COMPANY_NAME));
                 ExceptionUtility.handleException(new Utils.ApplicationException(ApplicationExceptionCode.INSUFFICIENT_PERMISSION), true);
             }
         }
