@@ -41,7 +41,7 @@ namespace SharepointOnpremSolution.Tests
                 string answer = site.Refresh(sent.ExternalId);
                 Dictionary<string, string> row = site.Agreement();
                 Assert.Equal(sent.AgreementId, row["AgreementId"]);
-                Assert.Equal(DateTime.Now.ToString("dd-MM-yyyy"), row["DisplayDate"]);
+                Assert.Equal(DateTime.UtcNow.ToString("dd-MM-yyyy"), row["DisplayDate"]);
                 Assert.Equal("OUT_FOR_SIGNATURE", row["Status"]);
                 Assert.Equal("admin@example.org", row["Participants"]);
                 Assert.StartsWith("{\"UpdateAgreementStatusUsingExternalIdResult\":{\"AgreementFolder\":\"\\/sites\\/contracts\\/Shared Documents\",\"AgreementId\":\"" + sent.AgreementId + "\",\"AgreementName\":\"\",\"AgreementSent\":true,", answer);
