@@ -49,7 +49,7 @@ namespace SharepointOnpremSolution.Tests
                 Assert.Contains("{\"UpdateAgreementStatusUsingExternalIdResult\":null}", site.Refresh("unknown"));
 
                 site.SignAs(sent.AgreementId, "admin@example.org");
-                Thread.Sleep(17000);
+                Thread.Sleep(20000);
                 Assert.Equal(new[] { "WAITING_FOR_MY_SIGNATURE", "alice@example.org" }, new[] { site.Agreement()["Status"], site.Agreement()["Participants"] });
             }
         }
