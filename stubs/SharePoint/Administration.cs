@@ -108,13 +108,11 @@ namespace Microsoft.SharePoint.Administration
         {
             Name = name;
             Parent = webApplication;
-            LockType = lockType;
         }
 
         public string Title { get; set; }
         public string DisplayName { get { return string.IsNullOrEmpty(Title) ? Name : Title; } }
         public SPPersistedObject Parent { get; private set; }
-        public SPJobLockType LockType { get; private set; }
         public SPSchedule Schedule { get; set; }
         /// <summary>When the job last ran; DateTime.MinValue before its first run.</summary>
         public DateTime LastRunTime { get; internal set; }

@@ -150,18 +150,16 @@ namespace Microsoft.SharePoint
 
     public class SPField
     {
-        internal SPField(string title, SPFieldType type, bool required)
+        internal SPField(string title, SPFieldType type)
         {
             Title = title;
             InternalName = title;
             Type = type;
-            Required = required;
         }
 
         public string Title { get; private set; }
         public string InternalName { get; private set; }
         public SPFieldType Type { get; set; }
-        public bool Required { get; set; }
         public void Update() { }
     }
 
@@ -179,12 +177,12 @@ namespace Microsoft.SharePoint
             return field;
         }
 
-        public bool ContainsField(string name) { return fields.Any(f => f.Title == name || f.InternalName == name); }
+        private bool ContainsField(string name) { return fields.Any(f => f.Title == name || f.InternalName == name); }
 
         public string Add(string displayName, SPFieldType type, bool required)
         {
             if (ContainsField(displayName)) throw new SPException("A duplicate field name \"" + displayName + "\" was found.");
-            fields.Add(new SPField(displayName, type, required));
+            fields.Add(new SPField(displayName, type));
             return displayName;
         }
 
@@ -219,7 +217,6 @@ namespace Microsoft.SharePoint
         }
 
         public int ID { get; private set; }
-        public Guid UniqueId { get; } = Guid.NewGuid();
         public SPList ParentList { get; private set; }
         public SPFile File { get; private set; }
         public SPAttachmentCollection Attachments { get; private set; }

@@ -100,11 +100,8 @@ namespace Microsoft.SharePoint
         public bool AllowUnsafeUpdates { get; set; }
         public SPWebApplication WebApplication { get { return Data.WebApplication; } }
         public SPFeatureCollection Features { get { return new SPFeatureCollection(this); } }
-        public SPUser SystemAccount { get { return Data.SystemAccount; } }
 
         public SPWeb RootWeb { get { return rootWeb ?? (rootWeb = new SPWeb(Data.RootWeb, this)); } }
-
-        public SPWeb OpenWeb() { return new SPWeb(Data.RootWeb, this); }
 
         public SPWeb OpenWeb(Guid id)
         {
@@ -260,7 +257,6 @@ namespace Microsoft.SharePoint
         internal int Id;
         internal string Name;
         internal string Description;
-        internal SPMember Owner;
         internal List<SPUser> Members = new List<SPUser>();
     }
 
@@ -279,7 +275,6 @@ namespace Microsoft.SharePoint
 
         public override string Name { get { return Data.Name; } }
         public string Description { get { return Data.Description; } }
-        public SPMember Owner { get { return Data.Owner; } }
         public SPUserCollection Users { get { return new SPUserCollection(Data.Members); } }
         public bool ContainsCurrentUser { get { return Data.Members.Any(u => u.ID == viewer.ID); } }
 
@@ -317,7 +312,7 @@ namespace Microsoft.SharePoint
         {
             if (site.Groups.Any(g => g.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
                 throw new SPException("The specified name is already in use.");
-            GroupData data = new GroupData { Id = site.NextPrincipalId++, Name = name, Description = description, Owner = owner };
+            GroupData data = new GroupData { Id = site.NextPrincipalId++, Name = name, Description = description };
             if (defaultUser != null) data.Members.Add(defaultUser);
             site.Groups.Add(data);
         }
