@@ -43,7 +43,7 @@ namespace Microsoft.SharePoint.Administration
 
         internal SiteData AddSite(string serverRelativeUrl, string title)
         {
-            if (FindSite(serverRelativeUrl) != null && FindSite(serverRelativeUrl).ServerRelativeUrl == serverRelativeUrl)
+            if (SiteData.Any(s => s.ServerRelativeUrl.Equals(serverRelativeUrl, StringComparison.OrdinalIgnoreCase)))
                 throw new SPException("Another site already exists at " + serverRelativeUrl + ".");
             SiteData site = new SiteData(this, serverRelativeUrl, title);
             SiteData.Add(site);
