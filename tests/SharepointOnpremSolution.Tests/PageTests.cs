@@ -111,7 +111,12 @@ namespace SharepointOnpremSolution.Tests
 
                 Page manage = site.Layouts("ManagePage.aspx", null, TestSite.Alice);
                 Assert.Equal(site.Sign.BaseUrl + "public/agreements?user=alice%40example.org", manage.Query("url"));
-                Assert.Contains("src=\"" + site.Sign.BaseUrl + "public/agreements?user=alice@example.org\"", site.Get(manage.Location, TestSite.Alice).Body);
+                Assert.Contains("src=\"" + site.Sign.BaseUrl + "public/agreements?user=alice%40example.org\"", site.Get(manage.Location, TestSite.Alice).Body);
+
+                // A frame URL outside the service's domain is refused on every page.
+                string elsewhere = "requestProcessed=True&externalId=x&url=" + HttpUtility.UrlEncode("https://sign.example.net/send");
+                foreach (string page in new[] { "SendPage.aspx", "LibraryPage.aspx", "ManagePage.aspx" })
+                    Assert.Contains(Text("SESSION_EXPIRED"), site.Layouts(page, elsewhere, TestSite.Alice).Body);
             }
         }
 

@@ -520,6 +520,22 @@ namespace Adobe.Sign.Utils
             return agreementInfo;
         }
 
+        /// <summary>
+        /// True when the URL's host belongs to the signing service: it is the host of the account's
+        /// API access point, or shares that host's domain as GetSubDomain gives it, so
+        /// "secure.na1.example.com" passes for "api.na1.example.com". Without a stored access point
+        /// nothing passes.
+        /// </summary>
+        public static bool IsAdobeSignUrl(SPWeb spWeb, Uri url)
+        {
+            Uri accessPoint;
+            if (!Uri.TryCreate(new AccountSettingManager(spWeb).GetAccountSetting().ApiAccessPoint, UriKind.Absolute, out accessPoint))
+            {
+                return false;
+            }
+            return String.Equals(GetSubDomain(url) ?? url.Host, GetSubDomain(accessPoint) ?? accessPoint.Host, StringComparison.OrdinalIgnoreCase);
+        }
+
         public static string GetSubDomain(Uri url)
         {
             // Only DNS host names are handled. IP addresses and other host types return null.

@@ -3,8 +3,8 @@
  * service's authoring page in an embedded frame. Page_Load handles two requests. The first uploads
  * the files inside a long operation, creates a library document shared at user level, and sets a
  * redirect back to this page with the processed flag and the encoded authoring URL. The second
- * sees that flag and makes the URL the frame source if it is absolute http or https; otherwise it
- * shows the session-expired error page.
+ * sees that flag and makes the URL the frame source if it is absolute http or https on the signing
+ * service's domain; otherwise it shows the session-expired error page.
  */
 using System;
 using System.Web.UI;
@@ -44,9 +44,10 @@ namespace SharepointOnpremSolution.Layouts.AdobeSign {
                 Page.Header.Controls.AddAt(0, meta);
                 NameValueCollection qscoll = Request.QueryString;
                 // The processed check runs before the SPContext webs are read, so the return trip
-                // reads only the query string.
+                // reads only the query string and the account's access point. The query string
+                // collection has already decoded the URL.
                 string isRequestProcessed = qscoll[Constants.REQUEST_PROCESSED_PARAM];
-                string viewURL = HttpUtility.UrlDecode(qscoll[Constants.IFRAME_URL]);
+                string viewURL = qscoll[Constants.IFRAME_URL];
 
                 if (!string.IsNullOrEmpty(isRequestProcessed)) {
                     if (viewURL != null && IsWebUrl(viewURL)) {
@@ -90,12 +91,14 @@ namespace SharepointOnpremSolution.Layouts.AdobeSign {
             }
         }
         /// <summary>
-        /// Accepts only absolute http or https URLs, the same check the send and manage pages make.
+        /// Accepts only absolute http or https URLs of the signing service's domain, the same check
+        /// the send and manage pages make.
         /// </summary>
         private static bool IsWebUrl(string url) {
             Uri uri;
             return Uri.TryCreate(url, UriKind.Absolute, out uri)
-                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp);
+                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
+                && AppUtils.IsAdobeSignUrl(SPContext.Current.Web, uri);
         }
 
         private void GetLibraryDocumentAuthoringPage() {

@@ -3,8 +3,8 @@
  * service. The first request runs inside a long operation. It builds the API config from the root
  * web and the user's email, asks the views API for an agreement asset list URL with AutoLogin and
  * NoChrome set, and redirects back here with the processed flag and the encoded URL. The second
- * request makes that URL the frame source only if it is absolute http or https; otherwise it shows
- * the session-expired error page.
+ * request makes that URL the frame source only if it is absolute http or https on the signing
+ * service's domain; otherwise it shows the session-expired error page.
  */
 using System;
 using System.Collections.Specialized;
@@ -47,8 +47,9 @@ namespace SharepointOnpremSolution.Layouts.AdobeSign
                 Page.Header.Controls.AddAt(0, meta);
                 NameValueCollection qscoll = Request.QueryString;
                 var isRequestProcessed = qscoll[Constants.REQUEST_PROCESSED_PARAM];
-                // Decoded up front, but used only when the processed flag is present.
-                var viewURL = HttpUtility.UrlDecode(qscoll[Constants.IFRAME_URL]);
+                // Read up front, already decoded by the query string collection, but used only
+                // when the processed flag is present.
+                var viewURL = qscoll[Constants.IFRAME_URL];
 
                 if (!string.IsNullOrEmpty(isRequestProcessed))
                 {
@@ -120,7 +121,8 @@ namespace SharepointOnpremSolution.Layouts.AdobeSign
         {
             Uri uri;
             return Uri.TryCreate(url, UriKind.Absolute, out uri)
-                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp);
+                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
+                && AppUtils.IsAdobeSignUrl(SPContext.Current.Web, uri);
         }
         #endregion
 

@@ -104,11 +104,12 @@ namespace SharepointOnpremSolution.Layouts.SharepointOnpremSolution {
 
                 //If request processed then send back the URL
                 if (string.IsNullOrEmpty(this.ISRequestProcessed) == false) {
-                    //Decode the Send Page URL from the query string
+                    //Read the Send Page URL from the query string
                     NameValueCollection qscoll = Request.QueryString;
                     // Only reached on the redirect back from GetAgreementSendPage, which
-                    // URL-encoded both values.
-                    SendPageURL = HttpUtility.UrlDecode(qscoll[Constants.IFRAME_URL]);
+                    // URL-encoded both values once; the query string collection has already
+                    // decoded the URL.
+                    SendPageURL = qscoll[Constants.IFRAME_URL];
 
                     //Decode the External URL from the query string
                     ExternalID = HttpUtility.UrlDecode(qscoll[Constants.EXTERNAL_ID]);
@@ -116,8 +117,9 @@ namespace SharepointOnpremSolution.Layouts.SharepointOnpremSolution {
                     //Check If both the Send Page URL and External Id is present
                     if (this.SendPageURL != null && this.ExternalID != null && IsWebUrl(this.SendPageURL)) {
                         AdobeSignDiagnosticsService.LogMessage("Adobe Sign SendPage: Loading SendPage Url");
-                        // Only an absolute http or https URL reaches the frame; a missing external
-                        // ID or any other URL goes to the session-expired error page instead.
+                        // Only an absolute http or https URL of the signing service's domain reaches
+                        // the frame; a missing external ID or any other URL goes to the
+                        // session-expired error page instead.
                         this.embededSendPage.Attributes["src"] = SendPageURL;
                         // Subdomain of the send URL's host, kept in a protected property.
                         AdobeSignSubDomain = AppUtils.GetSubDomain(new Uri(this.SendPageURL));
@@ -241,7 +243,8 @@ namespace SharepointOnpremSolution.Layouts.SharepointOnpremSolution {
         private static bool IsWebUrl(string url) {
             Uri uri;
             return Uri.TryCreate(url, UriKind.Absolute, out uri)
-                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp);
+                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
+                && AppUtils.IsAdobeSignUrl(SPContext.Current.Web, uri);
         }
 
         /// <summary>
