@@ -34,6 +34,8 @@ namespace SharepointOnpremSolution.Tests
             Assert.False(ListUtils.validateListAndItemID("list", "3,5,", ref ids));
             Assert.False(ListUtils.validateListAndItemID("list", "3,,5", ref ids));
             Assert.False(ListUtils.validateListAndItemID("", "3", ref ids));
+            // A long digit run with a bad last character is refused at once, not after a backtracking hang.
+            Assert.True(System.Threading.Tasks.Task.Run(() => Assert.False(ListUtils.validateListAndItemID("list", new string('1', 40) + "x", ref ids))).Wait(5000));
         }
 
         [Fact]

@@ -26,9 +26,10 @@ namespace Adobe.Sign.Utils
         /// <summary>
         /// Accepts one or more digit runs, each optionally padded with whitespace and followed by a
         /// comma, such as "3, 5,7" or "3,5,". Empty entries like "3,,5" and any sign or letter fail
-        /// the match.
+        /// the match. Every comma must be followed by a digit run or end the text, so each
+        /// character can be matched only one way and a failing text fails in linear time.
         /// </summary>
-        private static Regex itemIDRegEx = new Regex(@"^(\s*\d+\s*,?)+$", RegexOptions.IgnoreCase);
+        private static Regex itemIDRegEx = new Regex(@"^\s*\d+\s*(,\s*\d+\s*)*,?$", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Returns true only when both arguments are non-empty, the ID text matches itemIDRegEx and
