@@ -62,6 +62,7 @@ namespace SharepointOnpremSolution.Tests
                 Sent sent = Send(site, Library(site, "1"), "carol@example.org, admin@example.org");
                 site.Refresh(sent.ExternalId);
                 Sent draft = Send(site, Library(site, "2"), null);
+                site.Run("item AdobeSignAgreement ExternalId=broken Sender=alice@example.org Status=OUT_FOR_SIGNATURE AgreementSent=true SiteId=");
                 site.Run("site /sites/other");
                 site.Run("user contoso\\alice alice@example.org member Alice Smith");
                 site.Run("activate");

@@ -75,27 +75,33 @@ namespace Adobe.SharePoint.TimerService
             }
             foreach (SPSite site in webApp.Sites)
             {
-                if (site.Features[new Guid(Constants.ADOBE_SIGN_FEATURE_GUID)] != null)
+                try
                 {
-                    using (SPWeb rootWeb = site.RootWeb)
+                    if (site.Features[new Guid(Constants.ADOBE_SIGN_FEATURE_GUID)] != null)
                     {
-                        AdobeSignDiagnosticsService.LogMessage(String.Format("Timer job is running on this site  : {0}", rootWeb.Url));
-                        AgreementManager agreementManager = new AgreementManager(rootWeb);
-                        List<AgreementItem> agreementItemList = agreementManager.GetAllAgreementsWhoseStatusIsNotFinal();
-                        if (agreementItemList != null && agreementItemList.Count > 0)
+                        using (SPWeb rootWeb = site.RootWeb)
                         {
-                            AdobeSignDiagnosticsService.LogMessage(String.Format("Fetched the list of agreements in site whose status is not final {0} and agreemnts count is {1} ", rootWeb.Url, agreementItemList.Count));
-                           updateStatus(agreementManager, agreementItemList, rootWeb);
-                        } else
-                        {
-                            AdobeSignDiagnosticsService.LogMessage(String.Format("Agreement list is empty in this site collection or all the agreements have been signed"));
-                        }
-                    } 
+                            AdobeSignDiagnosticsService.LogMessage(String.Format("Timer job is running on this site  : {0}", rootWeb.Url));
+                            AgreementManager agreementManager = new AgreementManager(rootWeb);
+                            List<AgreementItem> agreementItemList = agreementManager.GetAllAgreementsWhoseStatusIsNotFinal();
+                            if (agreementItemList != null && agreementItemList.Count > 0)
+                            {
+                                AdobeSignDiagnosticsService.LogMessage(String.Format("Fetched the list of agreements in site whose status is not final {0} and agreemnts count is {1} ", rootWeb.Url, agreementItemList.Count));
+                               updateStatus(agreementManager, agreementItemList, rootWeb);
+                            } else
+                            {
+                                AdobeSignDiagnosticsService.LogMessage(String.Format("Agreement list is empty in this site collection or all the agreements have been signed"));
+                            }
+                        } 
                    
+                    }
                 }
-                // Every SPSite from webApp.Sites is disposed here, whether or not the feature was
-                // active.
-                site.Dispose();
+                finally
+                {
+                    // Every SPSite from webApp.Sites is disposed here, whether or not the feature
+                    // was active or its refresh failed.
+                    site.Dispose();
+                }
             }
             
         }
@@ -108,11 +114,18 @@ namespace Adobe.SharePoint.TimerService
             AdobeSignDiagnosticsService.LogMessage(String.Format("Iterating list items in agreement list in site : {0}", rootWeb.Url));
             foreach (AgreementItem agreementItem in agreementItemList)
             {
-                // An empty or malformed SiteId makes new Guid throw, which ends this loop and the
-                // run.
-                using (SPWeb site = rootWeb.Site.OpenWeb(new Guid(agreementItem.SiteId)))
+                // An empty or malformed SiteId makes new Guid throw, and a deleted web makes OpenWeb
+                // throw; the error is logged and the loop goes on with the next agreement.
+                try
                 {
-                    AgreementUtils.UpdateAgreement(rootWeb, site, agreementItem, false);
+                    using (SPWeb site = rootWeb.Site.OpenWeb(new Guid(agreementItem.SiteId)))
+                    {
+                        AgreementUtils.UpdateAgreement(rootWeb, site, agreementItem, false);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    AdobeSignDiagnosticsService.LogError(String.Format("Error in updating agreement with external id {0} of site {1}. {2}", agreementItem.ExternalId, agreementItem.SiteId, ex.Message));
                 }
             }
         }
