@@ -116,6 +116,7 @@ namespace Microsoft.SharePoint
     {
         internal readonly WebData Data;
         private readonly SPSite site;
+        private bool disposed;
 
         internal SPWeb(WebData data, SPSite site)
         {
@@ -131,7 +132,7 @@ namespace Microsoft.SharePoint
         public bool AllowUnsafeUpdates { get; set; }
         public SPUser CurrentUser { get { return site.User; } }
         public bool UserIsSiteAdmin { get { return CurrentUser.IsSiteAdmin; } }
-        public SPListCollection Lists { get { return Data.Lists; } }
+        public SPListCollection Lists { get { return Live.Lists; } }
         public SPUserCollection SiteUsers { get { return new SPUserCollection(site.Data.Users); } }
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(site.Data, site.Data.Groups, CurrentUser); } }
         public SPRoleDefinitionCollection RoleDefinitions { get { return new SPRoleDefinitionCollection(site.Data); } }
@@ -150,7 +151,7 @@ namespace Microsoft.SharePoint
         public SPFolder GetFolder(string url)
         {
             string relative = ToWebRelative(url);
-            foreach (SPList list in Data.Lists)
+            foreach (SPList list in Live.Lists)
             {
                 SPFolder found = list.RootFolder == null ? null : list.RootFolder.Find(relative);
                 if (found != null) return found;
@@ -176,8 +177,18 @@ namespace Microsoft.SharePoint
             return url.Trim('/');
         }
 
+        /// <summary>The web's data, while the web is not disposed; its ID, URLs and title stay readable.</summary>
+        private WebData Live
+        {
+            get
+            {
+                if (disposed) throw new InvalidOperationException("Trying to use an SPWeb object that has been closed or disposed and is no longer valid.");
+                return Data;
+            }
+        }
+
         public void Update() { }
-        public void Dispose() { }
+        public void Dispose() { disposed = true; }
     }
 
     public sealed class SPContext

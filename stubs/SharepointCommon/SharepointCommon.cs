@@ -41,22 +41,33 @@ namespace SharepointCommon
 
     public static class WebFactory
     {
-        /// <summary>Works on the given web, as its current user.</summary>
-        public static IQueryWeb Open(SPWeb web) { return new QueryWeb(web); }
+        /// <summary>Works on the given web, as its current user; the caller keeps disposing it.</summary>
+        public static IQueryWeb Open(SPWeb web) { return new QueryWeb(web, false); }
 
         /// <summary>Works on the root web of the site collection, as the system account.</summary>
-        public static IQueryWeb Elevated(Guid siteId) { return new QueryWeb(new SPSite(siteId).RootWeb); }
+        public static IQueryWeb Elevated(Guid siteId) { return new QueryWeb(new SPSite(siteId).RootWeb, true); }
     }
 
     internal class QueryWeb : IQueryWeb
     {
-        internal QueryWeb(SPWeb web) { Web = web; }
+        /// <summary>Whether Web was opened here, and so is disposed here.</summary>
+        private bool owned;
+
+        internal QueryWeb(SPWeb web, bool owned)
+        {
+            Web = web;
+            this.owned = owned;
+        }
 
         public SPWeb Web { get; private set; }
 
         public void Unsafe() { Web.AllowUnsafeUpdates = true; }
 
-        public void Elevate() { Web = new SPSite(Web.Site.ID).OpenWeb(Web.ID); }
+        public void Elevate()
+        {
+            Web = new SPSite(Web.Site.ID).OpenWeb(Web.ID);
+            owned = true;
+        }
 
         public IQueryList<T> GetByName<T>(string listName) where T : Item, new()
         {
@@ -65,7 +76,7 @@ namespace SharepointCommon
             return new QueryList<T>(list);
         }
 
-        public void Dispose() { Web.Dispose(); }
+        public void Dispose() { if (owned) Web.Dispose(); }
     }
 
     internal class QueryList<T> : IQueryList<T> where T : Item, new()

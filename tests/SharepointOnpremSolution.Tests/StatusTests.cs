@@ -51,6 +51,13 @@ namespace SharepointOnpremSolution.Tests
                 site.SignAs(sent.AgreementId, "admin@example.org");
                 Thread.Sleep(20000);
                 Assert.Equal(new[] { "WAITING_FOR_MY_SIGNATURE", "alice@example.org" }, new[] { site.Agreement()["Status"], site.Agreement()["Participants"] });
+
+                // The later refresh outlives the request's webs and still stores the signed PDF.
+                site.Refresh(sent.ExternalId);
+                site.SignAs(sent.AgreementId, "alice@example.org");
+                Thread.Sleep(20000);
+                Assert.Equal("SIGNED", site.Agreement()["Status"]);
+                Assert.StartsWith("http://localhost/sites/contracts/Shared Documents/Signed Agreements/", site.Agreement()["SignedPDFUrl"]);
             }
         }
 

@@ -52,9 +52,17 @@ namespace Adobe.SharePoint.WCF
                     try
                     {
                          // Task.Delay returns at once, so the reply goes out without waiting. The
-                         // continuation runs on a pool thread after 15,000 ms, and its exceptions
-                         // are not observed here.
-                         Task.Delay(ApiConfiguration.STATUS_REFRESH_DELAY).ContinueWith(t => { AgreementUtils.UpdateAgreement(web, currentWeb, agreementItem, true); });
+                         // continuation runs on a pool thread after 15,000 ms, when this request's
+                         // webs are disposed, so it opens the site collection and the agreement's
+                         // web again; its exceptions are not observed here.
+                         Guid siteId = web.Site.ID;
+                         Task.Delay(ApiConfiguration.STATUS_REFRESH_DELAY).ContinueWith(t => {
+                             using (SPSite delayedSite = new SPSite(siteId))
+                             using (SPWeb delayedWeb = delayedSite.OpenWeb(new Guid(agreementItem.SiteId)))
+                             {
+                                 AgreementUtils.UpdateAgreement(delayedSite.RootWeb, delayedWeb, agreementItem, true);
+                             }
+                         });
                     }
                     catch (Exception ex)
                     {
