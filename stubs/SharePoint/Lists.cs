@@ -125,8 +125,10 @@ namespace Microsoft.SharePoint
             return item;
         }
 
+        /// <summary>The item, with fields named by display or internal name; an unknown name throws.</summary>
         public SPListItem GetItemByIdSelectedFields(int id, params string[] fields)
         {
+            foreach (string field in fields) Fields.GetField(field);
             return GetItemById(id);
         }
 

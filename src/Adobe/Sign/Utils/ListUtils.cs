@@ -212,7 +212,7 @@ namespace Adobe.Sign.Utils
                 // Only the mapped columns are loaded. If the list or item lookup throws, the
                 // handlers below catch it before dictionary is assigned, so the method returns
                 // null.
-                SPListItem listItem = currentWeb.Lists.GetList(new Guid(listId), false).GetItemByIdSelectedFields(itemId, listColumnFields);
+                SPListItem listItem = currentWeb.Lists.GetList(new Guid(listId), false).GetItemByIdSelectedFields(itemId, Array.ConvertAll(listColumnFields, field => field.Trim()));
                 dictionary = new Dictionary<string, string>();
                 for (int i = 0; i < agreementFields.Length; i++)
                 {
@@ -311,9 +311,9 @@ namespace Adobe.Sign.Utils
                 // ArgumentException is logged as a missing item, and anything else as a general
                 // update error.
                 sourceList = currentWeb.Lists.GetList(new Guid(listId), false);
-                SPListItem listItem = sourceList.GetItemByIdSelectedFields(itemId, listColumnFields);
-                // Unsafe updates are switched on just before the writes and switched off after
-                // Update succeeds.
+                SPListItem listItem = sourceList.GetItemByIdSelectedFields(itemId, Array.ConvertAll(listColumnFields, field => field.Trim()));
+                // Unsafe updates are switched on just before the writes and switched off in the
+                // finally block, whether or not Update succeeds.
                 currentWeb.AllowUnsafeUpdates = true;
                 for (int i = 0; i < agreementFields.Length; i++)
                 {
@@ -342,7 +342,6 @@ namespace Adobe.Sign.Utils
                 }
                 // One Update saves all the successfully assigned columns together.
                 listItem.Update();
-                currentWeb.AllowUnsafeUpdates = false;
             }
             catch (ArgumentException ex)
             {
@@ -351,6 +350,10 @@ namespace Adobe.Sign.Utils
             catch (Exception ex)
             {
                 AdobeSignDiagnosticsService.LogError(string.Format("Error ocurred in updating fields of list id {0} item id {1}  {2}", listId, itemId, ex.Message));
+            }
+            finally
+            {
+                currentWeb.AllowUnsafeUpdates = false;
             }
         }
 
