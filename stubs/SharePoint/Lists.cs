@@ -259,6 +259,7 @@ namespace Microsoft.SharePoint
         public string AddNow(string fileName, byte[] data)
         {
             if (Files.ContainsKey(fileName)) throw new SPException("A file with the name \"" + fileName + "\" already exists.");
+            item.ParentList.Web.Site.Store(data.Length);
             Files[fileName] = data;
             return UrlPrefix + fileName;
         }
@@ -365,9 +366,11 @@ namespace Microsoft.SharePoint
             if (existing != null)
             {
                 if (!overwrite) throw new SPException("A file with the name " + existing.Url + " already exists.");
+                list.Web.Site.Store(content.Length - existing.Content.Length);
                 existing.Content = content.ToArray();
                 return existing;
             }
+            list.Web.Site.Store(content.Length);
             SPFile added = new SPFile(folder, urlOfFile, content.ToArray());
             folder.StoredFiles.Add(added);
             added.Item = new SPListItem(list, added);

@@ -30,6 +30,8 @@ namespace Microsoft.SharePoint
         internal List<SPFeature> Features = new List<SPFeature>();
         internal int NextPrincipalId = 1;
         internal SPUser SystemAccount = new SPUser(1073741823, "SHAREPOINT\\system", "", "System Account", true);
+        /// <summary>The storage quota in bytes (0: none) and the bytes its files and attachments take.</summary>
+        internal long StorageQuota, StorageUsed;
 
         internal SiteData(SPWebApplication webApplication, string serverRelativeUrl, string title)
         {
@@ -42,6 +44,14 @@ namespace Microsoft.SharePoint
             {
                 RoleDefinitions.Add(new SPRoleDefinition { Name = level.Item1, Type = level.Item2, BasePermissions = level.Item3 });
             }
+        }
+
+        /// <summary>Counts the bytes a file or attachment adds; refuses them beyond the quota.</summary>
+        internal void Store(long bytes)
+        {
+            if (StorageQuota > 0 && StorageUsed + bytes > StorageQuota)
+                throw new SPException("Your changes could not be saved because this SharePoint Web site has exceeded the storage quota limit.");
+            StorageUsed += bytes;
         }
 
         /// <summary>Every securable object of the site collection: its webs and their lists.</summary>

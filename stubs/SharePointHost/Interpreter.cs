@@ -31,6 +31,7 @@ namespace SharePointHost
   group <group> <login>                       add a site user to a SharePoint group
   newlist <title> <list|library> [Field:Type ...]        create a list or document library
   upload <local file> <folder url>            upload a file into a library folder
+  quota <bytes>                               the site collection's storage quota (0: none)
   item <list> [id] Field=Value ...            add an item, or edit the item with that id
   activate | deactivate | upgrade <action>    the feature of this site collection
   get <server-relative url> as <login>        one request as that user
@@ -117,6 +118,10 @@ namespace SharePointHost
                         SPFile file = folder.Files.Add(Path.GetFileName(words[1]), content, true);
                         output.WriteLine("file {0}, item {1}", file.ServerRelativeUrl, file.Item.ID);
                     }
+                    break;
+                case "quota":
+                    site.Data.StorageQuota = long.Parse(words[1]);
+                    output.WriteLine("storage quota {0} bytes, {1} used", site.Data.StorageQuota, site.Data.StorageUsed);
                     break;
                 case "item":
                     EditItem(web.Lists[words[1]], words.Skip(2).ToList(), output);

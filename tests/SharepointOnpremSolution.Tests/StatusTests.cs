@@ -138,6 +138,28 @@ namespace SharepointOnpremSolution.Tests
         }
 
         [Fact]
+        public void NoSignedPdfUrlIsRecordedWhenTheFileCannotBeStored()
+        {
+            using (TestSite site = new TestSite())
+            {
+                string vendors = site.Id("Vendors");
+                site.Run("item AdobeSignRememberSelection LoginName=contoso\\alice CustomListId=" + vendors + " \"DocumentRelativeURL=/sites/contracts/Shared Documents/contract.txt\"");
+                Sent document = Send(site, Library(site, "1"), "carol@example.org");
+                Sent item = Send(site, "listId=" + vendors + "&itemIds=1&type=LIST&documentSelected=true", "carol@example.org");
+                site.SignAs(document.AgreementId, "carol@example.org");
+                site.SignAs(item.AgreementId, "carol@example.org");
+                site.Run("quota 1");
+                site.Refresh(document.ExternalId);
+                site.Refresh(item.ExternalId);
+                foreach (Dictionary<string, string> row in site.Items("AdobeSignAgreement").Values)
+                {
+                    Assert.Equal("SIGNED", row["Status"]);
+                    Assert.False(row.ContainsKey("SignedPDFUrl"));
+                }
+            }
+        }
+
+        [Fact]
         public void FinalRowsOnlyGetTheirParticipantsAndRecallsDownloadNothing()
         {
             using (TestSite site = new TestSite())

@@ -143,15 +143,20 @@ namespace Adobe.Sign.Utils
                     // agreement name to fit the overall URL length limit.
                     string listItemFolderURL = currentWeb.Url + "/" + listItem.Url;
                     string filePath = UploadFileToListItem(listItem, GenerateFileName(agreementItem, listItemFolderURL, null), agreementPDF);
-                    // Only the PDF's URL is recorded on the agreement; the audit trail
-                    // attachment's URL is not kept.
-                    agreementItem.SignedPDFUrl = currentWeb.Url + "/" + filePath;
-                    AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully attached agreement pdf of {0} to list {1}", agreementItem.AgreementName, agreementItem.ListId));
+                    // Only the PDF's URL is recorded on the agreement, and only when the attachment
+                    // was stored; the audit trail attachment's URL is not kept.
+                    if (!string.IsNullOrEmpty(filePath))
+                    {
+                        agreementItem.SignedPDFUrl = currentWeb.Url + "/" + filePath;
+                        AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully attached agreement pdf of {0} to list {1}", agreementItem.AgreementName, agreementItem.ListId));
+                    }
                     if (attachAuditTrail)
                     {
                         MemoryStream agreementAuditTrail = agreementsApi.GetAgreementAuditTrail(adobeSignApiConfig, agreementItem.AgreementId);
-                        UploadFileToListItem(listItem, GenerateFileName(agreementItem, listItemFolderURL, AUDIT_TRAIL_FILENAME_SUFFIX), agreementAuditTrail);
-                        AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully attached audit trail of  {0} to list {1}", agreementItem.AgreementName, agreementItem.ListId));
+                        if (!string.IsNullOrEmpty(UploadFileToListItem(listItem, GenerateFileName(agreementItem, listItemFolderURL, AUDIT_TRAIL_FILENAME_SUFFIX), agreementAuditTrail)))
+                        {
+                            AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully attached audit trail of  {0} to list {1}", agreementItem.AgreementName, agreementItem.ListId));
+                        }
                     }
                 }
             }
@@ -175,13 +180,20 @@ namespace Adobe.Sign.Utils
                 // GenerateFileName.
                 string agreementStorageFolderURL = currentWeb.Url + "/" + storageFolder.Url;
                 string filePath = UploadFileToFolder(storageFolder, GenerateFileName(agreementItem, agreementStorageFolderURL, null), agreementPDF);
-                agreementItem.SignedPDFUrl = currentWeb.Url + "/" + filePath;
-                AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully uploaded agreement pdf of {0} to folder {1}", agreementItem.AgreementName, storageFolder.Url));
+                // A failed upload returns an empty path, which was logged and leaves SignedPDFUrl
+                // unchanged.
+                if (!string.IsNullOrEmpty(filePath))
+                {
+                    agreementItem.SignedPDFUrl = currentWeb.Url + "/" + filePath;
+                    AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully uploaded agreement pdf of {0} to folder {1}", agreementItem.AgreementName, storageFolder.Url));
+                }
                 if (attachAuditTrail)
                 {
                     MemoryStream agreementAuditTrail = agreementsApi.GetAgreementAuditTrail(adobeSignApiConfig, agreementItem.AgreementId);
-                    UploadFileToFolder(storageFolder, GenerateFileName(agreementItem, agreementStorageFolderURL, AUDIT_TRAIL_FILENAME_SUFFIX), agreementAuditTrail);
-                    AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully uploaded audit trail of  {0} to folder {1}", agreementItem.AgreementName, storageFolder.Url));
+                    if (!string.IsNullOrEmpty(UploadFileToFolder(storageFolder, GenerateFileName(agreementItem, agreementStorageFolderURL, AUDIT_TRAIL_FILENAME_SUFFIX), agreementAuditTrail)))
+                    {
+                        AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully uploaded audit trail of  {0} to folder {1}", agreementItem.AgreementName, storageFolder.Url));
+                    }
                 }
             }
             else
