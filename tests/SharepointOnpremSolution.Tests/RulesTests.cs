@@ -126,6 +126,7 @@ namespace SharepointOnpremSolution.Tests
             Assert.Equal(Text("USER_ALREADY_EXISTS"), message("{\"code\":\"USER_ALREADY_EXISTS\",\"message\":\"m\"}"));
             Assert.Equal("service text", message("{\"code\":\"SOMETHING_NEW\",\"message\":\"service text\"}"));
             Assert.Equal("timed out", ExceptionUtility.handleException(new ApiException(ResponseStatus.TimedOut, 0, "timed out"), false));
+            Assert.Equal(503, new ApiException(ResponseStatus.Completed, 503, Response("")).HttpCode);
             Assert.Equal(Text("INVALID_USER_EMAIL"), ExceptionUtility.handleException(new Adobe.Sign.Utils.ApplicationException(ApplicationExceptionCode.INVALID_USER_EMAIL), false));
             Assert.False(string.IsNullOrEmpty(Text("INVALID_USER_EMAIL")));
         }

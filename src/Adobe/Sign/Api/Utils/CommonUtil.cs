@@ -60,12 +60,14 @@ namespace Adobe.Sign.Api.Utils
             this.ResposeStatus = responseStatus;
             this.HttpCode = httpCode;
             // The body is parsed and logged only when the transport status is Completed, meaning a
-            // response arrived; for any other status ResponseBody stays null. If the body is not
-            // valid JSON, Deserialize throws a new ApiException from inside this constructor.
+            // response arrived; for any other status, and for an empty body, ResponseBody stays
+            // null. If the body is not valid JSON, Deserialize throws a new ApiException from
+            // inside this constructor.
             if (ResponseStatus.Completed.Equals(responseStatus))
             {
                 ResponseBody = (ApiErrorRespose)CommonUtil.Deserialize(response, typeof(ApiErrorRespose));
-                Adobe.Sign.Logging.AdobeSignDiagnosticsService.LogError(ResponseBody.ToString());
+                if (ResponseBody != null)
+                    Adobe.Sign.Logging.AdobeSignDiagnosticsService.LogError(ResponseBody.ToString());
             }
         }
 
@@ -108,8 +110,8 @@ namespace Adobe.Sign.Api.Utils
 
         /// <summary>
         /// Chooses the conversion by the requested type: object returns the raw text, Stream wraps
-        /// the raw bytes, String and Nullable types go through Convert.ChangeType, and every other
-        /// type is parsed as JSON.
+        /// the raw bytes, DateTime is parsed from the text, String and Nullable types go through
+        /// Convert.ChangeType, and every other type is parsed as JSON.
         /// </summary>
         public static object Deserialize(IRestResponse response, Type type)
         {
@@ -123,7 +125,7 @@ namespace Adobe.Sign.Api.Utils
             {
                 return new MemoryStream(responseData);
             }
-            else if (type.Name.StartsWith("System.DateTime"))
+            else if (type.FullName.StartsWith("System.DateTime"))
             {
                 return DateTime.Parse(responseText, null, System.Globalization.DateTimeStyles.RoundtripKind);
             }
