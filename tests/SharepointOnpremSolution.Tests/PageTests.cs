@@ -155,9 +155,8 @@ namespace SharepointOnpremSolution.Tests
                 string bob = site.Get("/sites/contracts/SitePages/ManageAgreements.aspx", TestSite.Bob).Body;
                 Assert.Contains("errorDiv\">" + Text("INSUFFICIENT_PERMISSION") + "</div>", bob);
                 Assert.DoesNotContain("<iframe", bob);
-                // Without an email the view is asked for an empty user, and the last failure is shown.
                 string dan = site.Get("/sites/contracts/SitePages/ManageAgreements.aspx", "contoso\\dan").Body;
-                Assert.Contains("errorDiv\">" + Text("INVALID_USER") + "</div>", dan);
+                Assert.Contains("errorDiv\">" + Text("INVALID_USER_EMAIL") + "</div>", dan);
                 Assert.DoesNotContain("<iframe", dan);
             }
         }

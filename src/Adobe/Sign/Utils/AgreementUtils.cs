@@ -132,10 +132,10 @@ namespace Adobe.Sign.Utils
         {
             UserAgreementsResponse userAgreementsResponse = agreementsApi.GetAgreements(config, agreementItem.ExternalId);
 
-            if (userAgreementsResponse != null && userAgreementsResponse.UserAgreementList != null)
+            if (userAgreementsResponse != null && userAgreementsResponse.UserAgreementList != null && userAgreementsResponse.UserAgreementList.Count > 0)
             {
-                // First() throws on an empty list, and the exception reaches UpdateAgreement's
-                // handlers, so the item is not saved.
+                // An empty list is handled like a missing one below, so First() always finds an
+                // agreement here.
                 UserAgreement userAgreement = userAgreementsResponse.UserAgreementList.First();
                 if (agreementItem.Status.Equals(UserAgreementStatusType.DRAFT_SENT.ToString()) || agreementItem.Status.Equals(UserAgreementStatusType.DRAFT.ToString()))
                 {

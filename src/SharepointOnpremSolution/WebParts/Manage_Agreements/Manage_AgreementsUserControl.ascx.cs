@@ -1,8 +1,8 @@
 /*
  * On each load, checks the current user's role and email, then asks the signing service for a URL
  * to its agreement list view and sets it as the source of an embedded element. The local
- * errorMessage carries the outcome of every check and catch through to the finally block. Only
- * there is the embedded page swapped for the error element when a message exists.
+ * errorMessage carries the outcome of the first failed check or of a catch through to the finally
+ * block. Only there is the embedded page swapped for the error element when a message exists.
  */
 using System;
 using System.Globalization;
@@ -43,13 +43,13 @@ namespace SharepointOnpremSolution.WebParts.Manage_Agreements
                 // Reading the root web throws when no context is available, and that exception is
                 // caught by the general catch below.
                 _ = SPContext.Current.Site.RootWeb;
-                // A failed role check only records a message and does not stop execution, so the
-                // email check and URL request still run. The last failure recorded decides which
-                // message is shown.
+                // A failed role or email check records its message and returns, so no view URL is
+                // requested for that user; the finally block still shows the message.
                 if (AppUtils.GetCurrentUserRole().Equals(Role.NONE))
                 {
                     AdobeSignDiagnosticsService.LogMessage(string.Format("User {0} dont have enough permission to use Adobe Sign", SPContext.Current.Web.CurrentUser.LoginName));
                     errorMessage = AppUtils.GetLocalizedString("INSUFFICIENT_PERMISSION", CultureInfo.CurrentUICulture.LCID);
+                    return;
                 }
 
                 UserProfile userProfile = AppUtils.GetCurrentUserProfileInfo();
@@ -57,6 +57,7 @@ namespace SharepointOnpremSolution.WebParts.Manage_Agreements
                 {
                     AdobeSignDiagnosticsService.LogMessage(string.Format("User {0} Email is not configured", SPContext.Current.Web.CurrentUser.LoginName));
                     errorMessage = AppUtils.GetLocalizedString("INVALID_USER_EMAIL", CultureInfo.CurrentUICulture.LCID);
+                    return;
                 }
 
                 // Builds the API configuration from the root web and the user's email; the third

@@ -1,7 +1,7 @@
 /*
  * Returns the storage folder setting for one site id from the list named by STORAGE_LIST_NAME,
  * opened through WebFactory.Elevated by the site collection's ID. A found row is HTML-encoded and
- * then its folder URL length is checked. When no row exists, a new empty row is added and
+ * then its decoded folder URL length is checked. When no row exists, a new empty row is added and
  * returned.
  */
 using System;
@@ -37,10 +37,10 @@ namespace Adobe.SharePoint.List.Manager
                     // leads to the create path; with duplicates, the first row is used.
                     storageSettingItem = query.Items().First(i => i.SiteId == id);
                     storageSettingItem = HtmlEncodeStorageSettingItem(storageSettingItem);
-                    // The length is measured after encoding, so each & in the URL counts as five
-                    // characters. A URL over MAX_FOLDER_URL_LENGTH has its URL and title cleared
+                    // The length is measured on the decoded URL, so each & in the URL counts as one
+                    // character. A URL over MAX_FOLDER_URL_LENGTH has its URL and title cleared
                     // on the returned object only; the stored row keeps its values.
-                    if (!string.IsNullOrEmpty(storageSettingItem.FolderURL) && storageSettingItem.FolderURL.Length > ApiConfiguration.MAX_FOLDER_URL_LENGTH)
+                    if (!string.IsNullOrEmpty(storageSettingItem.FolderURL) && SPHttpUtility.HtmlDecode(storageSettingItem.FolderURL).Length > ApiConfiguration.MAX_FOLDER_URL_LENGTH)
                     {
                         AdobeSignDiagnosticsService.LogError(String.Format("Default storage will be used. Folder URL must be within 128 characters limit: {0}", storageSettingItem.FolderURL));
                         storageSettingItem.FolderURL = string.Empty;

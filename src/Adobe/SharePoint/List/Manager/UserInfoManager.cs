@@ -32,11 +32,11 @@ namespace Adobe.SharePoint.List.Manager
                 IQueryList<UserInfoItem> query = webQuery.GetByName<UserInfoItem>(listName);
                 try
                 {
-                    // Rows are scanned one by one, and the first whose person field Id equals
-                    // userID is encoded and returned; the using block still disposes the web on
-                    // this early return.
+                    // Rows are scanned one by one, skipping rows with an empty person field, and
+                    // the first whose person field Id equals userID is encoded and returned; the
+                    // using block still disposes the web on this early return.
                     foreach (UserInfoItem item in query.Items())
-                        if (item.SharePointUser.Id == userID)
+                        if (item.SharePointUser != null && item.SharePointUser.Id == userID)
                             return HtmlEncodeUserInfoItem(item);
                 }
                 catch (Exception e)
