@@ -38,9 +38,9 @@ namespace Adobe.SharePoint.Feature
         /// </summary>
         public static void removeAdobeSignGroups(SPSite site)
         {
-            var group = new SharepointGroups(site);
-            group.removeGroup(site, Constants.ADMIN_GROUP);
-            group.removeGroup(site, Constants.USER_GROUP);
+            var groups = new SharepointGroups(site);
+            groups.removeGroup(site, Constants.ADMIN_GROUP);
+            groups.removeGroup(site, Constants.USER_GROUP);
             site.RootWeb.Update();
         }
 

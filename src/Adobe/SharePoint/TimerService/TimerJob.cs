@@ -118,9 +118,9 @@ namespace Adobe.SharePoint.TimerService
                 // throw; the error is logged and the loop goes on with the next agreement.
                 try
                 {
-                    using (SPWeb site = rootWeb.Site.OpenWeb(new Guid(agreementItem.SiteId)))
+                    using (SPWeb currentWeb = rootWeb.Site.OpenWeb(new Guid(agreementItem.SiteId)))
                     {
-                        AgreementUtils.UpdateAgreement(rootWeb, site, agreementItem, false);
+                        AgreementUtils.UpdateAgreement(rootWeb, currentWeb, agreementItem, false);
                     }
                 }
                 catch (Exception ex)

@@ -89,8 +89,8 @@ namespace Adobe.Sign.Utils
             // first lookup it is written back, so later calls skip this network round trip.
             if (string.IsNullOrEmpty(accountSetting.ApiAccessPoint))
             {
-                Adobe.Sign.Api.BaseUrisApi uri = new Adobe.Sign.Api.BaseUrisApi();
-                Adobe.Sign.Api.Model.BaseUris.BaseUriInfo baseUriInfo = uri.GetBaseUris(adobeSignConfig);
+                Adobe.Sign.Api.BaseUrisApi baseUrisApi = new Adobe.Sign.Api.BaseUrisApi();
+                Adobe.Sign.Api.Model.BaseUris.BaseUriInfo baseUriInfo = baseUrisApi.GetBaseUris(adobeSignConfig);
                 // The lookup result is copied into the in-memory setting so the write-back below
                 // stores it and the assignment after this block uses it.
                 accountSetting.ApiAccessPoint = baseUriInfo.ApiAccessPoint;
@@ -702,11 +702,11 @@ namespace Adobe.Sign.Utils
                 {
                     // The group must already be in the web's groups and already hold a role
                     // assignment there. Otherwise the lookup throws and the outer catch logs it.
-                    SPRoleAssignment currentUsersPermissions = web.RoleAssignments.GetAssignmentByPrincipal(web.Groups[groupName]);
+                    SPRoleAssignment groupRoleAssignment = web.RoleAssignments.GetAssignmentByPrincipal(web.Groups[groupName]);
                     // The permission level is added to the group's existing bindings. Levels the
                     // group already has are kept.
-                    currentUsersPermissions.RoleDefinitionBindings.Add(web.RoleDefinitions[permissionLevel]);
-                    currentUsersPermissions.Update();
+                    groupRoleAssignment.RoleDefinitionBindings.Add(web.RoleDefinitions[permissionLevel]);
+                    groupRoleAssignment.Update();
                     web.Update();
                     AdobeSignDiagnosticsService.LogMessage(string.Format("Sucessfully assigned {0} to group {1}.", permissionLevel, groupName));
                 });

@@ -141,8 +141,8 @@ namespace Adobe.Sign.Utils
                     MemoryStream agreementPDF = agreementsApi.GetAgreementCombinedDocument(adobeSignApiConfig, agreementItem.AgreementId, true, false);
                     // The item's full URL is built only so that GenerateFileName can shorten the
                     // agreement name to fit the overall URL length limit.
-                    string listItemFolderURL = currentWeb.Url + "/" + listItem.Url;
-                    string filePath = UploadFileToListItem(listItem, GenerateFileName(agreementItem, listItemFolderURL, null), agreementPDF);
+                    string listItemURL = currentWeb.Url + "/" + listItem.Url;
+                    string filePath = UploadFileToListItem(listItem, GenerateFileName(agreementItem, listItemURL, null), agreementPDF);
                     // Only the PDF's URL is recorded on the agreement, and only when the attachment
                     // was stored; the audit trail attachment's URL is not kept.
                     if (!string.IsNullOrEmpty(filePath))
@@ -153,7 +153,7 @@ namespace Adobe.Sign.Utils
                     if (attachAuditTrail)
                     {
                         MemoryStream agreementAuditTrail = agreementsApi.GetAgreementAuditTrail(adobeSignApiConfig, agreementItem.AgreementId);
-                        if (!string.IsNullOrEmpty(UploadFileToListItem(listItem, GenerateFileName(agreementItem, listItemFolderURL, AUDIT_TRAIL_FILENAME_SUFFIX), agreementAuditTrail)))
+                        if (!string.IsNullOrEmpty(UploadFileToListItem(listItem, GenerateFileName(agreementItem, listItemURL, AUDIT_TRAIL_FILENAME_SUFFIX), agreementAuditTrail)))
                         {
                             AdobeSignDiagnosticsService.LogMessage(string.Format("Successfully attached audit trail of  {0} to list {1}", agreementItem.AgreementName, agreementItem.ListId));
                         }
@@ -285,30 +285,30 @@ namespace Adobe.Sign.Utils
         /// 45296123-AuditTrail.pdf"; if 30 characters of room remain, the cleaned name is cut to 30
         /// characters. With no room left, the name is dropped and only the tail is returned.
         /// </summary>
-        public static string GenerateFileName(AgreementItem agreementItem, string folderRelativeURL, string suffix)
+        public static string GenerateFileName(AgreementItem agreementItem, string folderURL, string suffix)
         {
-            StringBuilder file = new StringBuilder("");
+            StringBuilder fileName = new StringBuilder("");
             // Milliseconds of the time of day stay below 86,400,000, so the int cast cannot
             // overflow; the suffix goes before ".pdf" so both files keep the same extension.
-            file.Append(string.Format("{0} {1}{2}.pdf", agreementItem.DisplayDate, (int)DateTime.Now.TimeOfDay.TotalMilliseconds, suffix != null ? suffix : string.Empty));
-            int allowedNameSize = ApiConfiguration.MAX_FILE_URL_LENGTH - (folderRelativeURL != null ? folderRelativeURL.Length : 0) - file.Length;
+            fileName.Append(string.Format("{0} {1}{2}.pdf", agreementItem.DisplayDate, (int)DateTime.Now.TimeOfDay.TotalMilliseconds, suffix != null ? suffix : string.Empty));
+            int allowedNameSize = ApiConfiguration.MAX_FILE_URL_LENGTH - (folderURL != null ? folderURL.Length : 0) - fileName.Length;
             //check if name is complies with the maximum file name limit in sharepoint
-            if (allowedNameSize > ApiConfiguration.MAX_FILE_NAME_LENGTH - file.Length)
+            if (allowedNameSize > ApiConfiguration.MAX_FILE_NAME_LENGTH - fileName.Length)
             {
-                allowedNameSize = ApiConfiguration.MAX_FILE_NAME_LENGTH - file.Length;
+                allowedNameSize = ApiConfiguration.MAX_FILE_NAME_LENGTH - fileName.Length;
             }
             string agreementName = CleanAgreementName(agreementItem.AgreementName);
             // A name that fits is used whole and a longer one is truncated; no separator is added
             // between the name and DisplayDate.
             if (agreementName.Length <= allowedNameSize)
             {
-                file.Insert(0, agreementName);
+                fileName.Insert(0, agreementName);
             }
             else if (allowedNameSize > 0)
             {
-                file.Insert(0, agreementName.Substring(0, allowedNameSize));
+                fileName.Insert(0, agreementName.Substring(0, allowedNameSize));
             }
-            return file.ToString();
+            return fileName.ToString();
         }
 
         /// <summary>

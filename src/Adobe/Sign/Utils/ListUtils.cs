@@ -33,25 +33,25 @@ namespace Adobe.Sign.Utils
 
         /// <summary>
         /// Returns true only when both arguments are non-empty, the ID text matches itemIDRegEx and
-        /// every entry converts to int. itemIndexs is replaced with a new array before parsing, so
+        /// every entry converts to int. itemIDs is replaced with a new array before parsing, so
         /// a false result after that point can leave it partly filled.
         /// </summary>
-        public static bool validateListAndItemID(string listID ,string strItemsID, ref int[] itemIndexs)
+        public static bool validateListAndItemID(string listID ,string strItemsID, ref int[] itemIDs)
         {
             if (string.IsNullOrEmpty(listID) || string.IsNullOrEmpty(strItemsID) || !itemIDRegEx.IsMatch(strItemsID))
                 return false;
             // A trailing comma passes the regex but leaves an empty last entry, which
             // Convert.ToInt32 rejects, so "3,5," returns false; a digit run too large for int
             // fails the same way.
-            string[] itemIndexs_str = strItemsID.Split(',');
+            string[] itemIDStrings = strItemsID.Split(',');
 
                         int index = 0;
-            itemIndexs = new int[itemIndexs_str.Length];
-            foreach (string s in itemIndexs_str)
+            itemIDs = new int[itemIDStrings.Length];
+            foreach (string s in itemIDStrings)
             {              
                 try
                 {
-                    itemIndexs[index++] = Convert.ToInt32(s.Trim());
+                    itemIDs[index++] = Convert.ToInt32(s.Trim());
                 }
                 catch (Exception ex)
                 {
@@ -115,14 +115,14 @@ namespace Adobe.Sign.Utils
         /// Wraps each ID in dashes, so [3, 15] gives "-3-" and "-15-"; with these delimiters "-3-"
         /// cannot occur inside "-13-" or "-31-" when the strings are searched.
         /// </summary>
-        public static List<string> GenerateUniqueItemID(int[] itemIndexes)
+        public static List<string> GenerateUniqueItemID(int[] itemIDs)
         {
-            List<string> testLists = new List<string>();
-            foreach (int i in itemIndexes)
+            List<string> uniqueItemIDs = new List<string>();
+            foreach (int i in itemIDs)
             {
-                testLists.Add(string.Format("-{0}-",i));
+                uniqueItemIDs.Add(string.Format("-{0}-",i));
             }
-            return testLists;
+            return uniqueItemIDs;
         }
 
         /// <summary>

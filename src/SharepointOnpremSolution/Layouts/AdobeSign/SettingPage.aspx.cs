@@ -86,8 +86,8 @@ namespace SharepointOnpremSolution.Layouts.AdobeSign
                     StorageSettingManager agreementFolderSettingManager = new StorageSettingManager(SPContext.Current.Web.Site.RootWeb);
                     // Holds the current web's ID as a string, the same value the send page stores
                     // as an agreement's SiteId.
-                    string currentSiteAbsoluteURL = SPContext.Current.Web.ID.ToString();
-                    StorageSettingItem storageSettingItem = agreementFolderSettingManager.GetStorageSetting(currentSiteAbsoluteURL);
+                    string currentWebId = SPContext.Current.Web.ID.ToString();
+                    StorageSettingItem storageSettingItem = agreementFolderSettingManager.GetStorageSetting(currentWebId);
                     savedAgreementDestinationFolder = storageSettingItem.FolderTitle;
                     savedFolderURL = storageSettingItem.FolderURL;
                     currentUserAgreementStorageListId = storageSettingItem.Id;
