@@ -144,7 +144,7 @@ namespace Adobe.Sign.Utils
                 Email = userInfo.UserEmail,
                 FirstName = userInfo.FirstName,
                 LastName = userInfo.LastName,
-                Password = PasswordUtils.GeneratePassword(ApiConfiguration.MIN_ADOBE_SIGN_PASSSWORD_LENGTH)
+                Password = PasswordUtils.GeneratePassword(ApiConfiguration.MIN_ADOBE_SIGN_PASSWORD_LENGTH)
             };
 
             // Any failure from CreateUser propagates to the caller, so the success message below

@@ -34,7 +34,7 @@ namespace Adobe.Sign.Utils
         /// file name.
         /// </summary>
         private static readonly Regex trimmer = new Regex(@"[^\w ]");
-        private static readonly string SIGNED_AGREEEMENT_FOLDER = "Signed Agreements";
+        private static readonly string SIGNED_AGREEMENT_FOLDER = "Signed Agreements";
         private static readonly string AUDIT_TRAIL_FILENAME_SUFFIX = "-AuditTrail";
         /// <summary>
         /// Storage and account settings are read through managers built on rootWeb, while the files
@@ -88,7 +88,7 @@ namespace Adobe.Sign.Utils
                             SPFolder agreementParentFolder = GetFolderByUrl(currentWeb, agreementItem.AgreementFolder);
                             if (agreementParentFolder != null && agreementParentFolder.Exists)
                             {
-                                agreementStorageFolder = CreateFolder(agreementParentFolder, SIGNED_AGREEEMENT_FOLDER);
+                                agreementStorageFolder = CreateFolder(agreementParentFolder, SIGNED_AGREEMENT_FOLDER);
                             }
                         }
                         UploadAgreementToFolder(currentWeb, adobeSignApiConfig, agreementItem, agreementStorageFolder, accountSetting.DownloadAuditTrail);

@@ -77,11 +77,11 @@ namespace SharepointOnpremSolution.Layouts.AdobeSign
                     // pages pass the current web.
                     AdobeSignApiConfig apiConfig = AppUtils.BuildAdobeSignConfig(SPContext.Current.Web.Site.RootWeb, UserEmail, this);
                     ViewsApi viewsApi = new ViewsApi();
-                    AgreementAssetListRequest agreementAssestListRequest = new AgreementAssetListRequest();
-                    agreementAssestListRequest.AutoLogin = true;
-                    agreementAssestListRequest.NoChrome = true;
+                    AgreementAssetListRequest agreementAssetListRequest = new AgreementAssetListRequest();
+                    agreementAssetListRequest.AutoLogin = true;
+                    agreementAssetListRequest.NoChrome = true;
 
-                    ViewUrl viewUrl = viewsApi.CreateAgreementAssetListUrl(apiConfig, agreementAssestListRequest);
+                    ViewUrl viewUrl = viewsApi.CreateAgreementAssetListUrl(apiConfig, agreementAssetListRequest);
 
                     longOperationParams.RedirectUrl = String.Format("{0}/{1}", Constants.APPLICATION_FOLDER_RELATIVE_LAYOUT, Constants.MANAGE_PAGE_NAME);
                     // Produces REQUEST_PROCESSED_PARAM=True&IFRAME_URL=<encoded view url>, which

@@ -73,7 +73,7 @@ namespace Adobe.SharePoint.List.Manager
             }
         }
 
-            public void UpdateAdobeSignApiAccessPoint(AccountSettingItem accoutSettingItem)
+            public void UpdateAdobeSignApiAccessPoint(AccountSettingItem accountSettingItem)
             {
             using (var webQuery = WebFactory.Elevated(site.Site.ID))
             {
@@ -81,7 +81,7 @@ namespace Adobe.SharePoint.List.Manager
                 IQueryList<AccountSettingItem> query = webQuery.GetByName<AccountSettingItem>(listName);
                 // The selector limits the write to ApiAccessPoint, so the item's other fields,
                 // changed or not, leave the stored row as it is.
-                query.Update(accoutSettingItem, true, i => i.ApiAccessPoint);
+                query.Update(accountSettingItem, true, i => i.ApiAccessPoint);
             }
         }
 

@@ -43,7 +43,7 @@ namespace Adobe.Sign.Api.Configuration
         public static readonly int TIMER_JOB_END_SECOND = 59;
 
         public static readonly double MINIMUM_MINUTE_DIFFERENCE = 58;
-        public static readonly int MIN_ADOBE_SIGN_PASSSWORD_LENGTH = 12;
+        public static readonly int MIN_ADOBE_SIGN_PASSWORD_LENGTH = 12;
         public static readonly int MAX_RETRY_COUNT = 1;
 
         //SharePoint Property values
