@@ -497,8 +497,7 @@ namespace Adobe.Sign.Utils
         {
             // Copies the agreement fields one by one into the info object. Participants is
             // assigned by reference, not copied element by element.
-            AgreementInfo agreementInfo =
-                new AgreementInfo
+            return new AgreementInfo
                 {
                     ExternalId = agreementItem.ExternalId,
                     AgreementId = agreementItem.AgreementId,
@@ -516,8 +515,6 @@ namespace Adobe.Sign.Utils
                     SiteId = agreementItem.SiteId,
                     Participants = agreementItem.Participants
                 };
-
-            return agreementInfo;
         }
 
         /// <summary>

@@ -51,7 +51,6 @@ namespace Adobe.Sign.Utils
                 {
                     currentWeb.AllowUnsafeUpdates = true;
                     SPFolder agreementStorageFolder = null;
-                    AgreementsApi agreementsApi = new AgreementsApi();
                     AccountSettingManager accountSettingManager = new AccountSettingManager(rootWeb);
                     AccountSettingItem accountSetting = accountSettingManager.GetAccountSetting();
                     StorageSettingManager storageSettingManager = new StorageSettingManager(rootWeb);
@@ -208,8 +207,7 @@ namespace Adobe.Sign.Utils
         /// </summary>
         public static SPFolder GetFolderByUrl(SPWeb spweb, string folderURL)
         {
-            SPFolder result = spweb.GetFolder(folderURL);
-            return result;
+            return spweb.GetFolder(folderURL);
         }
 
         /// <summary>

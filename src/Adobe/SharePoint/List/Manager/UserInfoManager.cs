@@ -24,8 +24,6 @@ namespace Adobe.SharePoint.List.Manager
 
         public UserInfoItem GetUserInfo(int userID)
         {
-            UserInfoItem userInfoItem = null;
-            
             using (var webQuery = WebFactory.Elevated(site.Site.ID))
             {
                 webQuery.Unsafe();
@@ -44,7 +42,7 @@ namespace Adobe.SharePoint.List.Manager
                     AdobeSignDiagnosticsService.LogError(String.Format("Error occurred while fetching user information from {0} list. {1}", listName, e.Message));
                 }
             }
-            return userInfoItem;
+            return null;
         }
 
         /// <summary>
