@@ -177,8 +177,8 @@ namespace Adobe.Sign.Api.Utils
             if (accepts.Length == 0)
                 return null;
 
-            if (accepts.Contains("application/json", StringComparer.OrdinalIgnoreCase) == true)
-                return "application/json";
+            if (accepts.Contains(MimeTypes.APPLICATION_JSON, StringComparer.OrdinalIgnoreCase) == true)
+                return MimeTypes.APPLICATION_JSON;
 
             return String.Join(",", accepts);
         }
